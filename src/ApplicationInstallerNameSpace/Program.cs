@@ -1,0 +1,70 @@
+using CustomControlsNameSpace;
+using System;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
+using Microsoft.Win32;
+using ApplicationInstallerNameSpace.Properties;
+
+namespace ApplicationInstallerNameSpace
+{
+    static class Program
+    {
+        [DllImport("gdi32.dll", SetLastError = true)]
+        public static extern int AddFontResourceA([In][MarshalAs(UnmanagedType.LPStr)] string lpFileName);
+        [DllImport("gdi32.dll", SetLastError = true)]
+        public static extern int RemoveFontResourceA([In][MarshalAs(UnmanagedType.LPStr)] string lpFileName);
+
+
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            // A missing value gives -1 and a missing key gives null, whose cast throws; both keep
+            // the dark defaults. This runs before any form exists so forms read the chosen colors.
+            try { if ((int)Registry.GetValue("HKEY_CURRENT_USER\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Themes\\Personalize", "AppsUseLightTheme", -1) == 1) { Utils.LightTheme = 1; Utils.Background_Current = Utils.Light_Background; Utils.MainText_Current = Utils.Light_MainText; } } catch { }
+
+            Application.EnableVisualStyles();
+            // Must come before any window is created, or it throws.
+            Application.SetCompatibleTextRenderingDefault(false);
+
+            // Each font path is built from the exe folder; the return is the count added, zero on
+            // failure.
+            int result = AddFontResourceA(Application.StartupPath + "\\" + Utils.FontNameRegular);
+            int result2 = AddFontResourceA(Application.StartupPath + "\\" + Utils.FontNameLight);
+            int result3 = AddFontResourceA(Application.StartupPath + "\\" + Utils.FontNameBold);
+            int result4 = AddFontResourceA(Application.StartupPath + "\\" + Utils.MontserratFontNameLight);
+            int result5 = AddFontResourceA(Application.StartupPath + "\\" + Utils.MontserratFontNameExtraBold);
+            int result6 = AddFontResourceA(Application.StartupPath + "\\" + Utils.InterFontNameRegular);
+            int result7 = AddFontResourceA(Application.StartupPath + "\\" + Utils.OpenSansFontNameBold);
+
+            // Removes the value named by this exe's full path; an absent value throws and is
+            // ignored.
+            try { RegistryKey delKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\AppCompatFlags\\Layers", true); if (delKey != null) { delKey.DeleteValue(Application.ExecutablePath); delKey.Close(); } } catch { }
+
+
+            FirstChoiceDialog FirstChoiceDialogVar = new FirstChoiceDialog();
+
+            
+            // Starts only when the value parses as true; other text throws and is ignored.
+            try { RegistryKey rk = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Welvitec Systems\\MAX"); object oo = rk.GetValue("DriverUpdating"); if (oo != null) { if (bool.Parse(oo.ToString())) { new Thread(() => { try { FirstChoiceDialogVar.Start(); } catch { } }).Start(); } } rk.Close(); } catch { }
+
+            FirstChoiceDialogVar.Show();
+            // With no main form, this loop runs until Application.Exit, not when a form closes.
+            Application.Run();
+
+
+            // Paths must match those added for removal to succeed.
+            result = RemoveFontResourceA(Application.StartupPath + "\\" + Utils.FontNameRegular);
+            result2 = RemoveFontResourceA(Application.StartupPath + "\\" + Utils.FontNameLight);
+            result3 = RemoveFontResourceA(Application.StartupPath + "\\" + Utils.FontNameBold);
+            result4 = RemoveFontResourceA(Application.StartupPath + "\\" + Utils.MontserratFontNameLight);
+            result5 = RemoveFontResourceA(Application.StartupPath + "\\" + Utils.MontserratFontNameExtraBold);
+            result6 = RemoveFontResourceA(Application.StartupPath + "\\" + Utils.InterFontNameRegular);
+            result7 = RemoveFontResourceA(Application.StartupPath + "\\" + Utils.OpenSansFontNameBold);
+        }
+    }
+}
