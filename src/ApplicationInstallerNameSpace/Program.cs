@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Timer = System.Windows.Forms.Timer;
 using Microsoft.Win32;
 using ApplicationInstallerNameSpace.Properties;
+using InstallerApplication;
 
 namespace ApplicationInstallerNameSpace
 {
