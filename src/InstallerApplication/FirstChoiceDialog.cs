@@ -43,6 +43,7 @@ namespace InstallerApplication
                 Bounds = new Rectangle(Utils.ButtonPaddingExternal, 0, 120, TopBarHeight)
             };
             Image closeImage = light ? Resources.close_dark : Resources.close_light;
+            Image closeHoverImage = Resources.close_hover;
             Button closeButton = new Button
             {
                 Name = "closeButton",
@@ -52,7 +53,7 @@ namespace InstallerApplication
             };
             closeButton.FlatAppearance.BorderSize = 0;
             closeButton.FlatAppearance.MouseOverBackColor = Utils.Hover_CloseButton;
-            closeButton.MouseEnter += (s, e) => closeButton.Image = Resources.close_hover;
+            closeButton.MouseEnter += (s, e) => closeButton.Image = closeHoverImage;
             closeButton.MouseLeave += (s, e) => closeButton.Image = closeImage;
             // The loop runs with no main form, so closing this window alone would not end it.
             closeButton.Click += (s, e) => Application.Exit();
