@@ -42,9 +42,9 @@ namespace ApplicationInstallerNameSpace
             int result6 = AddFontResourceA(Application.StartupPath + "\\" + Utils.InterFontNameRegular);
             int result7 = AddFontResourceA(Application.StartupPath + "\\" + Utils.OpenSansFontNameBold);
 
-            // Removes the value named by this exe's full path; an absent value throws and is
-            // ignored.
-            try { RegistryKey delKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\AppCompatFlags\\Layers", true); if (delKey != null) { delKey.DeleteValue(Application.ExecutablePath); delKey.Close(); } } catch { }
+            // Removes the value named by this exe's full path; an absent value is no error, so the
+            // key is still closed.
+            try { RegistryKey delKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\AppCompatFlags\\Layers", true); if (delKey != null) { delKey.DeleteValue(Application.ExecutablePath, false); delKey.Close(); } } catch { }
 
 
             FirstChoiceDialog FirstChoiceDialogVar = new FirstChoiceDialog();

@@ -15,6 +15,8 @@ namespace InstallerApplication
     static class Program
     {
         public static PrivateFontCollection PrivateFonts = new PrivateFontCollection();
+        // Font files added system-wide by LoadFont, removed again when the message loop ends.
+        static readonly System.Collections.Generic.List<string> SystemFonts = new System.Collections.Generic.List<string>();
         #region ===== Fonts management =====
         [DllImport("gdi32.dll", SetLastError = true)]
         public static extern int AddFontResourceA([In][MarshalAs(UnmanagedType.LPStr)] string lpFileName);
@@ -139,6 +141,10 @@ namespace InstallerApplication
             // Runs only after the message loop ends; fonts must stay alive while any control may
             // still draw with them.
             PrivateFonts.Dispose();
+            foreach (string fontPath in SystemFonts)
+            {
+                RemoveFontResourceA(fontPath);
+            }
         }
         
         /// <summary>
@@ -164,6 +170,7 @@ namespace InstallerApplication
                         // A zero result means no fonts were added, so no broadcast is sent.
                         if (result > 0)
                         {
+                            SystemFonts.Add(fontPath);
                             // Notify system of font change
                             IntPtr lResult;
                             // Abort-if-hung with a 100 ms timeout keeps a frozen top-level window
