@@ -38,9 +38,9 @@ namespace InstallerApplication
         [STAThread]
         private static void Main()
         {
-                        // A missing value or key returns -1 or null; a null cast to int throws and
-                        // lands in the catch, keeping the dark defaults from Utils.
-                        try
+            // A missing value or key returns -1 or null; a null cast to int throws and
+            // lands in the catch, keeping the dark defaults from Utils.
+            try
             {
                 // Check user's Windows theme and set background color
                 int appsThemeValue = (int)Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\Microsoft\Windows\CurrentVersion\Themes\Personalize", "AppsUseLightTheme", -1);
@@ -122,7 +122,6 @@ namespace InstallerApplication
                         catch
                         {
                         }
-                        return;
                     });
                     updater.Start();
                 }
