@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System.IO;
@@ -16,7 +17,7 @@ namespace InstallerApplication
     {
         public static PrivateFontCollection PrivateFonts = new PrivateFontCollection();
         // Font files added system-wide by LoadFont, removed again when the message loop ends.
-        static readonly System.Collections.Generic.List<string> SystemFonts = new System.Collections.Generic.List<string>();
+        static readonly List<string> SystemWideFonts = new List<string>();
         #region ===== Fonts management =====
         [DllImport("gdi32.dll", SetLastError = true)]
         public static extern int AddFontResourceA([In][MarshalAs(UnmanagedType.LPStr)] string lpFileName);
@@ -140,7 +141,7 @@ namespace InstallerApplication
             // Runs only after the message loop ends; fonts must stay alive while any control may
             // still draw with them.
             PrivateFonts.Dispose();
-            foreach (string fontPath in SystemFonts)
+            foreach (string fontPath in SystemWideFonts)
             {
                 RemoveFontResourceA(fontPath);
             }
@@ -169,7 +170,7 @@ namespace InstallerApplication
                         // A zero result means no fonts were added, so no broadcast is sent.
                         if (result > 0)
                         {
-                            SystemFonts.Add(fontPath);
+                            SystemWideFonts.Add(fontPath);
                             // Notify system of font change
                             IntPtr lResult;
                             // Abort-if-hung with a 100 ms timeout keeps a frozen top-level window
