@@ -34,13 +34,13 @@ namespace ApplicationInstallerNameSpace
 
             // Each font path is built from the exe folder; the return is the count added, zero on
             // failure.
-            int result = AddFontResourceA(Application.StartupPath + "\\" + Utils.FontNameRegular);
-            int result2 = AddFontResourceA(Application.StartupPath + "\\" + Utils.FontNameLight);
-            int result3 = AddFontResourceA(Application.StartupPath + "\\" + Utils.FontNameBold);
-            int result4 = AddFontResourceA(Application.StartupPath + "\\" + Utils.MontserratFontNameLight);
-            int result5 = AddFontResourceA(Application.StartupPath + "\\" + Utils.MontserratFontNameExtraBold);
-            int result6 = AddFontResourceA(Application.StartupPath + "\\" + Utils.InterFontNameRegular);
-            int result7 = AddFontResourceA(Application.StartupPath + "\\" + Utils.OpenSansFontNameBold);
+            AddFontResourceA(Application.StartupPath + "\\" + Utils.FontNameRegular);
+            AddFontResourceA(Application.StartupPath + "\\" + Utils.FontNameLight);
+            AddFontResourceA(Application.StartupPath + "\\" + Utils.FontNameBold);
+            AddFontResourceA(Application.StartupPath + "\\" + Utils.MontserratFontNameLight);
+            AddFontResourceA(Application.StartupPath + "\\" + Utils.MontserratFontNameExtraBold);
+            AddFontResourceA(Application.StartupPath + "\\" + Utils.InterFontNameRegular);
+            AddFontResourceA(Application.StartupPath + "\\" + Utils.OpenSansFontNameBold);
 
             // Removes the value named by this exe's full path; an absent value is no error, so the
             // key is still closed.
@@ -59,13 +59,13 @@ namespace ApplicationInstallerNameSpace
 
 
             // Paths must match those added for removal to succeed.
-            result = RemoveFontResourceA(Application.StartupPath + "\\" + Utils.FontNameRegular);
-            result2 = RemoveFontResourceA(Application.StartupPath + "\\" + Utils.FontNameLight);
-            result3 = RemoveFontResourceA(Application.StartupPath + "\\" + Utils.FontNameBold);
-            result4 = RemoveFontResourceA(Application.StartupPath + "\\" + Utils.MontserratFontNameLight);
-            result5 = RemoveFontResourceA(Application.StartupPath + "\\" + Utils.MontserratFontNameExtraBold);
-            result6 = RemoveFontResourceA(Application.StartupPath + "\\" + Utils.InterFontNameRegular);
-            result7 = RemoveFontResourceA(Application.StartupPath + "\\" + Utils.OpenSansFontNameBold);
+            RemoveFontResourceA(Application.StartupPath + "\\" + Utils.FontNameRegular);
+            RemoveFontResourceA(Application.StartupPath + "\\" + Utils.FontNameLight);
+            RemoveFontResourceA(Application.StartupPath + "\\" + Utils.FontNameBold);
+            RemoveFontResourceA(Application.StartupPath + "\\" + Utils.MontserratFontNameLight);
+            RemoveFontResourceA(Application.StartupPath + "\\" + Utils.MontserratFontNameExtraBold);
+            RemoveFontResourceA(Application.StartupPath + "\\" + Utils.InterFontNameRegular);
+            RemoveFontResourceA(Application.StartupPath + "\\" + Utils.OpenSansFontNameBold);
         }
     }
 }
