@@ -47,13 +47,13 @@ namespace ApplicationInstallerNameSpace
             try { RegistryKey delKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\AppCompatFlags\\Layers", true); if (delKey != null) { delKey.DeleteValue(Application.ExecutablePath, false); delKey.Close(); } } catch { }
 
 
-            FirstChoiceDialog FirstChoiceDialogVar = new FirstChoiceDialog();
+            FirstChoiceDialog firstdlg = new FirstChoiceDialog();
 
             
             // Starts only when the value parses as true; other text throws and is ignored.
-            try { RegistryKey rk = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Welvitec Systems\\MAX"); object oo = rk.GetValue("DriverUpdating"); if (oo != null) { if (bool.Parse(oo.ToString())) { new Thread(() => { try { FirstChoiceDialogVar.Start(); } catch { } }).Start(); } } rk.Close(); } catch { }
+            try { RegistryKey maxKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Welvitec Systems\\MAX"); object valObj = maxKey.GetValue("DriverUpdating"); if (valObj != null) { if (bool.Parse(valObj.ToString())) { new Thread(() => { try { firstdlg.Start(); } catch { } }).Start(); } } maxKey.Close(); } catch { }
 
-            FirstChoiceDialogVar.Show();
+            firstdlg.Show();
             // With no main form, this loop runs until Application.Exit, not when a form closes.
             Application.Run();
 
