@@ -24,11 +24,11 @@ namespace InstallerApplication
         public const float FontSizeUsersPasscode = 14;
         
         // Font file names
-        public static string FontNameRegular = "Roboto-Regular.ttf";
         /// <summary>
         /// Each file name is resolved against the application folder by Program.LoadFont, so files
         /// must ship beside the executable.
         /// </summary>
+        public static string FontNameRegular = "Roboto-Regular.ttf";
         public static string FontNameLight   = "Roboto-Light.ttf";
         public static string FontNameBold    = "Roboto-Bold.ttf";
 
